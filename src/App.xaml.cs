@@ -356,7 +356,7 @@ namespace IxvaNor
             // before the old device is torn down.
             if (m_currentDevice != null)
             {
-                if (m_currentDevice.Desc.address == _deviceDesc.address)
+                if (m_currentDevice.Desc.address.Equals(_deviceDesc.address))
                 {
                     return;
                 }

@@ -77,9 +77,9 @@ namespace IxvaNor
 
         private void updateBkgColorCtrl()
         {
-            float bkg_r = m_base.Device.getParameter(Column.galpha_red);
-            float bkg_g = m_base.Device.getParameter(Column.galpha_green);
-            float bkg_b = m_base.Device.getParameter(Column.galpha_blue);
+            float bkg_r = m_base.Device.getParameter(KeyParameter.KEY_R_COLOR_BL_ID);
+            float bkg_g = m_base.Device.getParameter(KeyParameter.KEY_G_COLOR_BL_ID);
+            float bkg_b = m_base.Device.getParameter(KeyParameter.KEY_B_COLOR_BL_ID);
             // Device colour components are scaled to bytes and truncated. For example, 0.5 becomes
             // 127.5, which is cast to 127.
             System.Windows.Media.Color rgbi_c = System.Windows.Media.Color.FromRgb(
@@ -89,7 +89,7 @@ namespace IxvaNor
 
         private void updateBkgColorFromCtrl()
         {
-            m_base.setParameter(Column.cc_background, m_greenBkg ? 1.0f : 0.0f);
+            m_base.setParameter(KeyParameter.KEY_GREEN_BACK_ID, m_greenBkg ? 1.0f : 0.0f);
         }
 
         private void updateBkgColorFromDev()
@@ -99,7 +99,7 @@ namespace IxvaNor
             {
                 // Any non-zero value counts as green, and only an exact 0 counts as blue. This
                 // matches the 1 or 0 written by updateBkgColorFromCtrl.
-                m_greenBkg = (m_base.Device.getParameter(Column.cc_background) != 0.0f);
+                m_greenBkg = (m_base.Device.getParameter(KeyParameter.KEY_GREEN_BACK_ID) != 0.0f);
             }
         }
 
@@ -123,14 +123,14 @@ namespace IxvaNor
                 // back from the controls. This keeps the two sides in agreement.
                 m_denoise.updateDenoiseFromCtrl(m_base.Device);
 
-                sliderWhite.Value = m_base.Device.getParameter(Column.white);
-                sliderBlack.Value = m_base.Device.getParameter(Column.black);
-                sliderTolLuminance.Value = m_base.Device.getParameter(Column.noise1);
-                sliderTolColor.Value = m_base.Device.getParameter(Column.noise2);
-                sliderDespColor.Value = m_base.Device.getParameter(Column.spilly_r);
-                sliderDespCoarse.Value = m_base.Device.getParameter(Column.spilly_level);
-                sliderDespFine.Value = m_base.Device.getParameter(Column.spilly_gain);
-                sliderEdgeBright.Value = m_base.Device.getParameter(Column.glow);
+                sliderWhite.Value = m_base.Device.getParameter(KeyParameter.KEY_MATTE_WHITE_BL_ID);
+                sliderBlack.Value = m_base.Device.getParameter(KeyParameter.KEY_MATTE_BLACK_BL_ID);
+                sliderTolLuminance.Value = m_base.Device.getParameter(KeyParameter.KEY_YTOLERANCE_BL_ID);
+                sliderTolColor.Value = m_base.Device.getParameter(KeyParameter.KEY_COLORTOLERANCE_BL_ID);
+                sliderDespColor.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_COL_BL_ID);
+                sliderDespCoarse.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_PWR_BL_ID);
+                sliderDespFine.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_FINE_ID);
+                sliderEdgeBright.Value = m_base.Device.getParameter(KeyParameter.KEY_EDGE_BRIGHTNESS_BL_ID);
             }
         }
 
@@ -138,22 +138,22 @@ namespace IxvaNor
         {
             if (m_base.Device != null)
             {
-                m_base.Device.flatRegionParam(Column.black);
-                m_base.Device.flatRegionParam(Column.white);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_MATTE_BLACK_BL_ID);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_MATTE_WHITE_BL_ID);
                 
-                float blackV = m_base.Device.getParameter(Column.black), whiteV = m_base.Device.getParameter(Column.white);
+                float blackV = m_base.Device.getParameter(KeyParameter.KEY_MATTE_BLACK_BL_ID), whiteV = m_base.Device.getParameter(KeyParameter.KEY_MATTE_WHITE_BL_ID);
                 // Keeps black at or below white on the device itself. For example, black 0.8 and
                 // white 0.6 leaves black at 0.6.
                 if (blackV > whiteV)
                 {
-                    m_base.Device.setParameterR(Column.black, whiteV);
+                    m_base.Device.setParameterR(KeyParameter.KEY_MATTE_BLACK_BL_ID, whiteV);
                 }
 
-                m_base.Device.flatRegionParam(Column.noise1);
-                m_base.Device.flatRegionParam(Column.noise2);
-                m_base.Device.flatRegionParam(Column.spilly_level);
-                m_base.Device.flatRegionParam(Column.spilly_r);
-                m_base.Device.flatRegionParam(Column.glow);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_YTOLERANCE_BL_ID);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_COLORTOLERANCE_BL_ID);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_DESPILL_PWR_BL_ID);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_DESPILL_COL_BL_ID);
+                m_base.Device.flatRegionParam(KeyParameter.KEY_EDGE_BRIGHTNESS_BL_ID);
             }
         }
 
@@ -196,7 +196,7 @@ namespace IxvaNor
             if (blackV == whiteV) sliderBlack.setAutoToolTipFormat(Properties.Resources.matteToolTipBlack);
             else sliderBlack.setAutoToolTipFormat("{0}");
             
-            m_base.setParameterR(Column.black, blackV);
+            m_base.setParameterR(KeyParameter.KEY_MATTE_BLACK_BL_ID, blackV);
         }
 
         private void sliderWhite_Changed(object sender, RoutedEventArgs e)
@@ -213,37 +213,37 @@ namespace IxvaNor
             if (blackV == whiteV) sliderWhite.setAutoToolTipFormat(Properties.Resources.matteToolTipWhite);
             else sliderWhite.setAutoToolTipFormat("{0}");
             
-            m_base.setParameterR(Column.white, whiteV);
+            m_base.setParameterR(KeyParameter.KEY_MATTE_WHITE_BL_ID, whiteV);
         }
 
         private void sliderTolLuminance_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(Column.noise1, sliderTolLuminance.Value);
+            m_base.setParameterR(KeyParameter.KEY_YTOLERANCE_BL_ID, sliderTolLuminance.Value);
         }
 
         private void sliderTolColor_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(Column.noise2, sliderTolColor.Value);
+            m_base.setParameterR(KeyParameter.KEY_COLORTOLERANCE_BL_ID, sliderTolColor.Value);
         }
 
         private void sliderDespColor_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(Column.spilly_r, sliderDespColor.Value);
+            m_base.setParameterR(KeyParameter.KEY_DESPILL_COL_BL_ID, sliderDespColor.Value);
         }
 
         private void sliderDespCoarse_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(Column.spilly_level, sliderDespCoarse.Value);
+            m_base.setParameterR(KeyParameter.KEY_DESPILL_PWR_BL_ID, sliderDespCoarse.Value);
         }
 
         private void sliderDespFine_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(Column.spilly_gain, sliderDespFine.Value);
+            m_base.setParameter(KeyParameter.KEY_DESPILL_FINE_ID, sliderDespFine.Value);
         }
 
         private void sliderEdgeBright_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(Column.glow, sliderEdgeBright.Value);
+            m_base.setParameterR(KeyParameter.KEY_EDGE_BRIGHTNESS_BL_ID, sliderEdgeBright.Value);
         }
 
         private void buttonNewSetup_Click(object sender, RoutedEventArgs e)
@@ -298,17 +298,17 @@ namespace IxvaNor
 
             // The same red value goes into all three colour groups (galpha, ipmatte, irgb), and
             // likewise for green and blue below. This keeps the groups identical.
-            parameters.Add(new KeyParameter(Column.galpha_red, refR));
-            parameters.Add(new KeyParameter(Column.ipmatte_red, refR));
-            parameters.Add(new KeyParameter(Column.irgb_red, refR));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_BL_ID, refR));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_GA_ID, refR));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_WH_ID, refR));
 
-            parameters.Add(new KeyParameter(Column.galpha_green, refG));
-            parameters.Add(new KeyParameter(Column.ipmatte_green, refG));
-            parameters.Add(new KeyParameter(Column.irgb_green, refG));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_BL_ID, refG));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_GA_ID, refG));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_WH_ID, refG));
 
-            parameters.Add(new KeyParameter(Column.galpha_blue, refB));
-            parameters.Add(new KeyParameter(Column.ipmatte_blue, refB));
-            parameters.Add(new KeyParameter(Column.irgb_blue, refB));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_BL_ID, refB));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_GA_ID, refB));
+            parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_WH_ID, refB));
             m_base.Device.setParameters(parameters);
             // Redraws the swatch from the device after the write, rather than from the local
             // values.
@@ -326,17 +326,17 @@ namespace IxvaNor
                 List<KeyParameter> parameters = new List<KeyParameter>();
                 float cr = c.r, cg = c.g, cb = c.b;
 
-                parameters.Add(new KeyParameter(Column.galpha_red, cr));
-                parameters.Add(new KeyParameter(Column.ipmatte_red, cr));
-                parameters.Add(new KeyParameter(Column.irgb_red, cr));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_BL_ID, cr));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_GA_ID, cr));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_WH_ID, cr));
 
-                parameters.Add(new KeyParameter(Column.galpha_green, cg));
-                parameters.Add(new KeyParameter(Column.ipmatte_green, cg));
-                parameters.Add(new KeyParameter(Column.irgb_green, cg));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_BL_ID, cg));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_GA_ID, cg));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_WH_ID, cg));
 
-                parameters.Add(new KeyParameter(Column.galpha_blue, cb));
-                parameters.Add(new KeyParameter(Column.ipmatte_blue, cb));
-                parameters.Add(new KeyParameter(Column.irgb_blue, cb));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_BL_ID, cb));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_GA_ID, cb));
+                parameters.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_WH_ID, cb));
                 m_base.Device.setParameters(parameters);
             }
             else

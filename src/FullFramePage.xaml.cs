@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using IxvaNor.Communication;
 using IxvaNor.Config;
-using IxvaNor.Filebrowser;
-using IxvaNor.Helpers;
 using IxvaNor.Properties;
 
 namespace IxvaNor
@@ -20,6 +18,9 @@ namespace IxvaNor
             // Needs to follow InitializeComponent, because both callbacks touch the named
             // controls.
             m_base.initialize(enableControls, updateValuesFromDevice);
+            frameGarbage.Navigate(new GarbagePage());
+            framePostCorrection.Navigate(new PostCorrectionPage());
+            frameHwStatus.Navigate(new HardwareStatusPage());
         }
 
         /// <summary>
@@ -66,11 +67,11 @@ namespace IxvaNor
                     // raises that button's Checked handler, which writes the mode back and reloads
                     // the key settings page. Setting a button that is already checked raises
                     // nothing.
-                    if (m_base.Device.getParameter(ParameterID.KeyModeIdx) == (float)Device.KeyModeIndex.Chroma)
+                    if (m_base.Device.getParameter(KeyParameter.KEY_KEYING_MODE_ID) == KeyParameter.KEY_KEYING_MODE_CHROMA)
                     {
                         radioModeChroma.IsChecked = true;
                     }
-                    else if (m_base.Device.getParameter(ParameterID.KeyModeIdx) == (float)Device.KeyModeIndex.Luma)
+                    else if (m_base.Device.getParameter(KeyParameter.KEY_KEYING_MODE_ID) == KeyParameter.KEY_KEYING_MODE_LUMA)
                     {
                         radioModeLuma.IsChecked = true;
                     }
@@ -98,7 +99,7 @@ namespace IxvaNor
 
         private void radioModeChroma_Checked(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(ParameterID.KeyModeIdx, (float)Device.KeyModeIndex.Chroma);
+            m_base.setParameter(KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_CHROMA);
             clearKeSettingsFrameHistory();
             frameKeySettings.Navigate(new ChromaKeyPage());
             m_base.Device.sendAllCurrentParams();
@@ -106,7 +107,7 @@ namespace IxvaNor
 
         private void radioModeLuma_Checked(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(ParameterID.KeyModeIdx, (float)Device.KeyModeIndex.Luma);
+            m_base.setParameter(KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_LUMA);
             clearKeSettingsFrameHistory();
             frameKeySettings.Navigate(new LumaKeyPage());
             m_base.Device.sendAllCurrentParams();
@@ -114,7 +115,7 @@ namespace IxvaNor
 
         private void radioModeDisabled_Checked(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(ParameterID.KeyModeIdx, (float)Device.KeyModeIndex.Disabled);
+            m_base.setParameter(KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_DISABLED);
             // Disabled also turns the alpha matte off. Unlike the other modes, it does not resend
             // all parameters.
             if(m_base.Device != null)

@@ -53,8 +53,8 @@ namespace IxvaNor
 
                 string formatUnsupported = "";
                 // The camera is marked unsupported when its format differs from the output format,
-                // unless the camera format is f0.
-                if (camFormat.format != wrFormat.format && camFormat.format != KeyCommCore.VideoFormat.f0)
+                // unless the camera has no format (VF_UNDEFINED).
+                if (camFormat.format != wrFormat.format && camFormat.format != KeyCommCore.VideoFormats.VF_UNDEFINED)
                 {
                     formatUnsupported = " " + IxvaNor.Properties.Resources.formatUnsupported;
                 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.NetworkInformation;
-using IxvaNor.Types;
 using IxvaNor.Properties;
 using System.IO;
 using Microsoft.Win32;
@@ -239,7 +238,7 @@ namespace IxvaNor.Communication
         public static ushort supportedDiscoverVer = 2;
 
         public enum FirmwareUpdateResult { Success, SuccessAndReset, ConnectionError, GeneralError }
-        public enum DeviceLostAction { Close, ReconnectNoMessage, ReconnectWithMessage }
+        public enum DeviceLostAction { Close, ReconnectNoMessage, ReconnectWithMessage, Nothing }
         /// <summary>
         /// The values are single bits, so they can be combined and tested with a mask. Handlers
         /// receive one value per notification, though: communicationThread posts a format change

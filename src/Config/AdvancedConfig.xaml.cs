@@ -8,6 +8,7 @@ namespace IxvaNor.Config
         public AdvancedConfig()
         {
             InitializeComponent();
+            frameConfig.Navigate(new ConfigPage());
         }
         
         /// <summary>

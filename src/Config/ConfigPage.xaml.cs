@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using IxvaNor.Communication;
-using IxvaNor.Utils;
 using System.Net;
 using IPConfig = IxvaNor.Communication.KeyCommCore.IPConfig;
 using MatteDisplay = IxvaNor.Communication.KeyCommCore.MatteDisplay;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using IxvaNor.Communication;
 
-using IxvaNor.Utils;
 using InputType = IxvaNor.Communication.KeyCommCore.InputType;
 
 namespace IxvaNor.Config

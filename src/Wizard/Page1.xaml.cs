@@ -178,9 +178,9 @@ namespace IxvaNor.Wizard
         private void updateBkgColorCtrl()
         {
             // set background colour in control
-            float red = m_base.Device.getParameter(DVKParamIdx.Red_Key_Left);
-            float green = m_base.Device.getParameter(DVKParamIdx.Green_Key_Left);
-            float blue = m_base.Device.getParameter(DVKParamIdx.Blue_Key_Left);
+            float red = m_base.Device.getParameter(KeyParameter.KEY_R_COLOR_BL_ID);
+            float green = m_base.Device.getParameter(KeyParameter.KEY_G_COLOR_BL_ID);
+            float blue = m_base.Device.getParameter(KeyParameter.KEY_B_COLOR_BL_ID);
             // Device components are 0..1 and scaled to a byte with truncation. For example, 0.5 *
             // 255 = 127.5 becomes 127, and 1.0 becomes 255.
             System.Windows.Media.Color bkgColor = System.Windows.Media.Color.FromRgb((byte)(red * 255.0f),
@@ -195,7 +195,7 @@ namespace IxvaNor.Wizard
         private void updateBkgColorFromCtrl()
         {
             // update device from control and re-init
-            m_base.setParameter(DVKParamIdx.Screen_Colour, m_greenBkg ? 1.0f : 0.0f);
+            m_base.setParameter(KeyParameter.KEY_GREEN_BACK_ID, m_greenBkg ? 1.0f : 0.0f);
         }
 
         private void updateBkgColorFromDev()
@@ -205,7 +205,7 @@ namespace IxvaNor.Wizard
             {
                 // Any non-zero Screen_Colour is read as green, matching the 1.0/0.0 values written
                 // from the control.
-                m_greenBkg = (m_base.Device.getParameter(DVKParamIdx.Screen_Colour) != 0.0f);
+                m_greenBkg = (m_base.Device.getParameter(KeyParameter.KEY_GREEN_BACK_ID) != 0.0f);
             }
         }
 
@@ -237,10 +237,10 @@ namespace IxvaNor.Wizard
                 m_denoise.updateDenoiseFromCtrl(m_base.Device); // if something got wrong with dev resetting
 
                 //sliders
-                this.sliderBlack.Value = m_base.Device.getParameter(DVKParamIdx.Matte_Black);
+                this.sliderBlack.Value = m_base.Device.getParameter(KeyParameter.KEY_MATTE_BLACK_BL_ID);
                 // Slider values come straight from the device, so they are expected to lie in the
                 // 0..1 range set in the constructor.
-                this.sliderWhite.Value = m_base.Device.getParameter(DVKParamIdx.Matte_White);
+                this.sliderWhite.Value = m_base.Device.getParameter(KeyParameter.KEY_MATTE_WHITE_BL_ID);
 
                 //checks
                 this.checkMatte.IsChecked = m_base.Device.getAlphaMatte();
@@ -292,7 +292,7 @@ namespace IxvaNor.Wizard
           else
             this.sliderBlack.setAutoToolTipFormat("{0}");
           // write settings
-          m_base.setParameterR(DVKParamIdx.Matte_Black, newBlack);
+          m_base.setParameterR(KeyParameter.KEY_MATTE_BLACK_BL_ID, newBlack);
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace IxvaNor.Wizard
           else
             this.sliderWhite.setAutoToolTipFormat("{0}");
           // write settings
-          m_base.setParameterR(DVKParamIdx.Matte_White, newWhite);
+          m_base.setParameterR(KeyParameter.KEY_MATTE_WHITE_BL_ID, newWhite);
         }
 
         /// <summary>
@@ -354,15 +354,15 @@ namespace IxvaNor.Wizard
 
             // Left, centre and right key colours all get the same component values, so the button,
             // which reads only the left value, shows the whole key.
-            _params.Add(new KeyParameter(DVKParamIdx.Red_Key_Left, red));
-            _params.Add(new KeyParameter(DVKParamIdx.Red_Key, red));
-            _params.Add(new KeyParameter(DVKParamIdx.Red_Key_Right, red));
-            _params.Add(new KeyParameter(DVKParamIdx.Green_Key_Left, green));
-            _params.Add(new KeyParameter(DVKParamIdx.Green_Key, green));
-            _params.Add(new KeyParameter(DVKParamIdx.Green_Key_Right, green));
-            _params.Add(new KeyParameter(DVKParamIdx.Blue_Key_Left, blue));
-            _params.Add(new KeyParameter(DVKParamIdx.Blue_Key, blue));
-            _params.Add(new KeyParameter(DVKParamIdx.Blue_Key_Right, blue));
+            _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_BL_ID, red));
+            _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_GA_ID, red));
+            _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_WH_ID, red));
+            _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_BL_ID, green));
+            _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_GA_ID, green));
+            _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_WH_ID, green));
+            _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_BL_ID, blue));
+            _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_GA_ID, blue));
+            _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_WH_ID, blue));
 
             // set params directly in device at once
             m_base.Device.setParameters(_params);
@@ -388,15 +388,15 @@ namespace IxvaNor.Wizard
                 float green = _colors.g;
                 float blue = _colors.b;
 
-                _params.Add(new KeyParameter(DVKParamIdx.Red_Key_Left, red));
-                _params.Add(new KeyParameter(DVKParamIdx.Red_Key, red));
-                _params.Add(new KeyParameter(DVKParamIdx.Red_Key_Right, red));
-                _params.Add(new KeyParameter(DVKParamIdx.Green_Key_Left, green));
-                _params.Add(new KeyParameter(DVKParamIdx.Green_Key, green));
-                _params.Add(new KeyParameter(DVKParamIdx.Green_Key_Right, green));
-                _params.Add(new KeyParameter(DVKParamIdx.Blue_Key_Left, blue));
-                _params.Add(new KeyParameter(DVKParamIdx.Blue_Key, blue));
-                _params.Add(new KeyParameter(DVKParamIdx.Blue_Key_Right, blue));
+                _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_BL_ID, red));
+                _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_GA_ID, red));
+                _params.Add(new KeyParameter(KeyParameter.KEY_R_COLOR_WH_ID, red));
+                _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_BL_ID, green));
+                _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_GA_ID, green));
+                _params.Add(new KeyParameter(KeyParameter.KEY_G_COLOR_WH_ID, green));
+                _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_BL_ID, blue));
+                _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_GA_ID, blue));
+                _params.Add(new KeyParameter(KeyParameter.KEY_B_COLOR_WH_ID, blue));
 
                 // set params directly in device at once
                 m_base.Device.setParameters(_params);

@@ -133,9 +133,9 @@ namespace IxvaNor.Wizard
                 return;
 
               // sliders
-              this.sliderTolLuminance.Value = m_base.Device.getParameter(DVKParamIdx.Tol_Luminance);
+              this.sliderTolLuminance.Value = m_base.Device.getParameter(KeyParameter.KEY_YTOLERANCE_BL_ID);
               // Written back unclamped from the device value.
-              this.sliderTolColor.Value = m_base.Device.getParameter(DVKParamIdx.Tol_Color);
+              this.sliderTolColor.Value = m_base.Device.getParameter(KeyParameter.KEY_COLORTOLERANCE_BL_ID);
 
               // checks
               this.checkMatte.IsChecked = m_base.Device.getAlphaMatte();
@@ -175,7 +175,7 @@ namespace IxvaNor.Wizard
         private void sliderTolLuminance_Changed(object sender, RoutedEventArgs e)
         {
           // write tol_luminance setting to device
-          m_base.setParameterR (DVKParamIdx.Tol_Luminance, this.sliderTolLuminance.Value);
+          m_base.setParameterR (KeyParameter.KEY_YTOLERANCE_BL_ID, this.sliderTolLuminance.Value);
         }
 
 /// <summary>
@@ -187,7 +187,7 @@ namespace IxvaNor.Wizard
         private void sliderTolColor_Changed(object sender, RoutedEventArgs e)
         {
           // write tol_color setting to device
-          m_base.setParameterR (DVKParamIdx.Tol_Color, this.sliderTolColor.Value);
+          m_base.setParameterR (KeyParameter.KEY_COLORTOLERANCE_BL_ID, this.sliderTolColor.Value);
         }
 
         #endregion

@@ -131,11 +131,11 @@ namespace IxvaNor.Wizard
                 return;
 
               // despill sliders
-              this.sliderDespColor.Value = m_base.Device.getParameter(DVKParamIdx.Despill_Black);
+              this.sliderDespColor.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_COL_BL_ID);
               // The colour slider is bound to Despill_Black, and coarse and fine to the SC gain
               // parameters. The same pairing is used in the change handlers.
-              this.sliderDespCoarse.Value = m_base.Device.getParameter(DVKParamIdx.SC_Gain_All);
-              this.sliderDespFine.Value = m_base.Device.getParameter(DVKParamIdx.SC_Gain_Fine);
+              this.sliderDespCoarse.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_PWR_BL_ID);
+              this.sliderDespFine.Value = m_base.Device.getParameter(KeyParameter.KEY_DESPILL_FINE_ID);
 
               // checks
               this.checkMatte.IsChecked = m_base.Device.getAlphaMatte();
@@ -180,13 +180,13 @@ namespace IxvaNor.Wizard
         private void sliderDespColor_Changed(object sender, RoutedEventArgs e)
         {
           // write despillColor setting to device
-          m_base.setParameterR (DVKParamIdx.Despill_Black, this.sliderDespColor.Value);
+          m_base.setParameterR (KeyParameter.KEY_DESPILL_COL_BL_ID, this.sliderDespColor.Value);
         }
 
         private void sliderDespCoarse_Changed(object sender, RoutedEventArgs e)
         {
           // write despill coarse setting to device
-          m_base.setParameterR (DVKParamIdx.SC_Gain_All, this.sliderDespCoarse.Value);
+          m_base.setParameterR (KeyParameter.KEY_DESPILL_PWR_BL_ID, this.sliderDespCoarse.Value);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace IxvaNor.Wizard
         private void sliderDespFine_Changed(object sender, RoutedEventArgs e)
         {
           // write despill fine setting to device
-          m_base.setParameter (DVKParamIdx.SC_Gain_Fine, this.sliderDespFine.Value);
+          m_base.setParameter (KeyParameter.KEY_DESPILL_FINE_ID, this.sliderDespFine.Value);
         }
 
         #endregion

@@ -111,7 +111,7 @@ namespace IxvaNor.Wizard
                     return;
 
                 //slider
-                this.sliderEdgeBright.Value = m_base.Device.getParameter(DVKParamIdx.Edge_Brightness);
+                this.sliderEdgeBright.Value = m_base.Device.getParameter(KeyParameter.KEY_EDGE_BRIGHTNESS_BL_ID);
 
                 //checks
                 this.checkMatte.IsChecked = m_base.Device.getAlphaMatte();
@@ -140,7 +140,7 @@ namespace IxvaNor.Wizard
         /// </summary>
         private void sliderEdgeBright_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameterR(DVKParamIdx.Edge_Brightness, this.sliderEdgeBright.Value);
+            m_base.setParameterR(KeyParameter.KEY_EDGE_BRIGHTNESS_BL_ID, this.sliderEdgeBright.Value);
         }
 
         #endregion
