@@ -532,11 +532,11 @@ namespace IxvaNor.Communication
 
         /// <summary>
         /// Writes the same value to _id, _id+1 and _id+2 in one call, so _id must be 77 or lower.
-        /// Only _id is compared against the cache.
+        /// Nothing is sent when all three cached values already match.
         /// </summary>
         public void setParameterR(int _id, float _val)
         {
-            if (m_currentParams[_id] != _val)
+            if (m_currentParams[_id] != _val || m_currentParams[_id + 1] != _val || m_currentParams[_id + 2] != _val)
             {
                 List<KeyParameter> param = new List<KeyParameter>();
                 param.Add(new KeyParameter(_id, _val));
