@@ -445,7 +445,7 @@ namespace IxvaNor
 
         private void selectLastDevice()
         {
-            if (m_showDeviceFoundMsg == true)
+            if (AppConfig.ShowMessageWhileLostDevicefound && m_showDeviceFoundMsg == true)
             {
                 String strMsg = IxvaNor.Properties.Resources.msgLostDeviceFoundPart1 + "\n" + m_lastDeviceDescription.ToString() + "\n" + IxvaNor.Properties.Resources.msgLostDeviceFoundPart2;
                 if (MyMessageBox.Show(strMsg, IxvaNor.Properties.Resources.msgTitleInfo, MyMessageBox.Type.YesNo) != MyMessageBox.Result.Yes)

@@ -45,7 +45,7 @@ namespace IxvaNor
             NavigationCommands.BrowseStop.InputGestures.Clear();
 
             // If no device is found or selection is canceled, the window closes.
-            App.SelectionResult result = app.selectDeviceByDialog(false);
+            App.SelectionResult result = app.selectDeviceByDialog(AppConfig.DeviceSelectionShowAlways);
             if (result == App.SelectionResult.NoDeviceFound)
             {
                 MyMessageBox.Show(Properties.Resources.msgNoDeviceFoundOnAppStartup,
