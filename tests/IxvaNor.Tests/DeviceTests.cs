@@ -35,6 +35,13 @@ namespace IxvaNor.Tests
         }
 
         [Fact]
+        public void aFactoryOnAChannelThatIsNotOpenIsRefused()
+        {
+            // App shows errorCannotInitFactory and shuts down on this throw.
+            Assert.Throws<CommException>(() => new DeviceFactory().initialize(new CommunicationChannel()));
+        }
+
+        [Fact]
         public void aUnitAlreadyHeldIsShownInUseAndRefused()
         {
             m_unit.open();
