@@ -45,8 +45,8 @@ namespace IxvaNor
                     // so we must reflect it out and interrogate it
                     System.Reflection.FieldInfo tooltipFieldInfo = typeof(Slider).GetField("_autoToolTip", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                     // The slider's tooltip sits in a private field, so it is fetched once by
-                    // reflection and cached. The field stays null until the slider has created its
-                    // tooltip, and a null field makes the format step throw.
+                    // reflection and cached. The slider creates it when a drag starts, as long as
+                    // AutoToolTipPlacement is not None (KeySlider.xaml sets one).
                     _autoToolTip = tooltipFieldInfo.GetValue(this) as ToolTip;
                 }
                 return _autoToolTip;
