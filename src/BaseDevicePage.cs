@@ -22,11 +22,12 @@ namespace IxvaNor
         private Device m_followedDevice;
 
         /// <summary>
-        /// Null while no device is selected.
+        /// The device this object follows. Null until initialize and while no device is selected,
+        /// so nothing the owner writes before initialize reaches a unit.
         /// </summary>
         public Device Device
         {
-            get { return ((App)Application.Current).CurrentDevice; }
+            get { return m_followedDevice; }
         }
 
         /// <summary>
@@ -46,7 +47,7 @@ namespace IxvaNor
         {
             if (m_followedDevice != null)
                 m_followedDevice.ParamsChanged -= new Device.ParamsChangedHandler(paramsChanged);
-            m_followedDevice = Device;
+            m_followedDevice = ((App)Application.Current).CurrentDevice;
             if (m_followedDevice != null)
                 m_followedDevice.ParamsChanged += new Device.ParamsChangedHandler(paramsChanged);
 

@@ -91,8 +91,9 @@ namespace IxvaNor
 			InitializeComponent();
 
 			// Checking the radio here raises radioModeChroma_Checked. That runs showProperPage,
-			// which writes parameter 46 and loads the first key page before m_base is initialized
-			// on the next line.
+			// which loads the first key page. Its write of parameter 46 reaches no unit, because
+			// m_base follows no device until it is initialized on the next line, which then checks
+			// the radio of the unit's own mode.
 			radioModeChroma.IsChecked = true;
 
 			m_base.initialize( new BaseDevicePage.EnableControls(this.enableControls), new BaseDevicePage.UpdateValuesFromDevice(this.updateValuesFromDevice) );
