@@ -235,6 +235,11 @@ namespace IxvaNor
         /// </summary>
         private void updateBtnSizes()
         {
+            // Before the page is laid out the column has no width; the SizeChanged handlers size
+            // the buttons once it has.
+            if (grid3.ColumnDefinitions[0].ActualWidth == 0)
+                return;
+
             System.Collections.Generic.List<System.Windows.Controls.Button> calcWidthBtns = new System.Collections.Generic.List<Button>();
             System.Collections.Generic.List<System.Windows.Controls.Button> minWidthBtns = new System.Collections.Generic.List<Button>();
 
@@ -243,10 +248,6 @@ namespace IxvaNor
             calcWidthBtns.Add(buttonPreset3);
             calcWidthBtns.Add(buttonPreset4);
 
-            // Before the page is laid out the column has no width; the SizeChanged handlers size
-            // the buttons once it has.
-            if (grid3.ColumnDefinitions[0].ActualWidth == 0)
-                return;
             double maxWidth = grid3.ColumnDefinitions[0].ActualWidth - stackPresets.Margin.Left - stackPresets.Margin.Right;
             double totalWidth = 0;
 
