@@ -261,8 +261,12 @@ namespace IxvaNor
                 wizard.Owner = myApp.MainWindow;
                 wizard.ShowDialog();
                 // Raises a parameter change once the wizard closes. Through the handler set up in
-                // the constructor, this reloads every control on the page from the device.
-                m_base.Device.callParamsChangedDelegate(Device.ParamsChangedType.Params);
+                // the constructor, this reloads every control on the page from the device, if one
+                // is still selected.
+                if (m_base.Device != null)
+                {
+                    m_base.Device.callParamsChangedDelegate(Device.ParamsChangedType.Params);
+                }
             }
         }
 

@@ -754,7 +754,8 @@ namespace IxvaNor.Communication
             if (ofd.ShowDialog() == true)
             {
                 string path = ofd.FileName;
-                FileStream fs = File.OpenRead(path);
+                // Disposed on every way out, also when sending the values throws.
+                using FileStream fs = File.OpenRead(path);
                 byte[] tmpBuff = new byte[FILE_HEADER.Length];
                 int headerReadSize = fs.Read(tmpBuff, 0, tmpBuff.Length);
                 if (headerReadSize != tmpBuff.Length || !checkSerialHeader(tmpBuff))
@@ -787,11 +788,13 @@ namespace IxvaNor.Communication
                     List<KeyParameter> kparamList = new List<KeyParameter>();
                     for (int i = 0; i < kparams.Length; i++)
                     {
-                        fs.Read(tmpBuff, 0, 4);
+                        // A file that ends early gives only the values it holds whole.
+                        if (fs.Read(tmpBuff, 0, 4) != 4)
+                            break;
                         float param = BitConverter.ToSingle(tmpBuff, 0);
                         kparamList.Add(new KeyParameter(i, param));
-                        // The cache is written before the send. Ids at or above paramsCount keep
-                        // their current values.
+                        // The cache is written before the send. Ids at or above the number of
+                        // values read keep their current values.
                         m_currentParams[i] = param;
                     }
 
@@ -818,10 +821,14 @@ namespace IxvaNor.Communication
 
             UTF8Encoding utf8 = new UTF8Encoding();
 
-            // The limit counts UTF-16 characters, not encoded bytes.
-            if (_newName.Length > 63)
-                _newName = _newName.Remove(63);
+            // The encoded name is cut to 63 bytes, one character at a time, so that it fits
+            // in the 64-byte name field that connect fills from it.
             byte[] nameBuff = utf8.GetBytes(_newName);
+            while (nameBuff.Length > 63)
+            {
+                _newName = _newName.Remove(_newName.Length - 1);
+                nameBuff = utf8.GetBytes(_newName);
+            }
 
             KeyCommCore.KCCErrorCodes ret;
             ret = KeyCommCore.ldevSetName(ref m_devicehandler, nameBuff, (UInt32)nameBuff.Length);
@@ -1048,11 +1055,12 @@ namespace IxvaNor.Communication
             // Each pass encodes the name and then drops one character. The loop ends with the
             // encoding that fits in 63 bytes, which stays inside the 64-byte buffer getPresetName
             // reads. Example: a 70-byte name loses characters until its encoding is 63 bytes or
-            // fewer.
+            // fewer. An empty name is sent as it is.
             do
             {
                 convtName = utf8.GetBytes(_newName);
-                _newName = _newName.Remove(_newName.Length - 1);
+                if (_newName.Length > 0)
+                    _newName = _newName.Remove(_newName.Length - 1);
             } while (convtName.Length > 63);
 
             KeyCommCore.KCCErrorCodes ret;

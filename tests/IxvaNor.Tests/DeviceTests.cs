@@ -121,6 +121,8 @@ namespace IxvaNor.Tests
             string name = dev.getPresetName(2);
             Assert.Equal(longName.Substring(0, 31), name);
             Assert.True(Encoding.UTF8.GetByteCount(name) <= 63);
+            dev.savePreset(3, "");
+            Assert.Equal("", dev.getPresetName(3));
 
             dev.setParameter(KeyParameter.KEY_POST_BRIGHTNESS_ID, 0.5f);
             dev.loadPreset(2);
@@ -131,12 +133,16 @@ namespace IxvaNor.Tests
         }
 
         [Fact]
-        public void theUnitsNameIsCutTo63CharactersAndDiscoveryFollows()
+        public void theUnitsNameIsCutTo63BytesAndDiscoveryFollows()
         {
             Device dev = m_unit.open();
             string original = dev.Desc.name;
             dev.setName(new string('n', 70));
             Assert.Equal(new string('n', 63), dev.Desc.name);
+            Assert.Equal(dev.Desc.name, m_unit.findUnit().name);
+            // Three-byte characters: 21 of them fill the 63 bytes, so no character is split.
+            dev.setName(new string('\u20ac', 63));
+            Assert.Equal(new string('\u20ac', 21), dev.Desc.name);
             Assert.Equal(dev.Desc.name, m_unit.findUnit().name);
             dev.setName(original);
         }
