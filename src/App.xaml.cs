@@ -204,9 +204,9 @@ namespace IxvaNor
                     _deviceDesc.deviceVersion.fpgaVersion < firmware.Version.fpgaVersion)
                 {
                     String strMsg = IxvaNor.Properties.Resources.msgWrongFirmwareForApp + "\n\n";
-                    // Units on discover protocol below 2 do not report versions worth showing, so
-                    // the version lines are left out of the message.
-                    if (_deviceDesc.discoverVersion >= 2)
+                    // Units on a discover protocol below the supported one do not report versions
+                    // worth showing, so the version lines are left out of the message.
+                    if (_deviceDesc.discoverVersion >= Device.supportedDiscoverVer)
                     {
                         strMsg = strMsg + IxvaNor.Properties.Resources.cfLabelFirmwareVer + " " + firmware.Version.ToString() + "\n";
                         strMsg = strMsg + IxvaNor.Properties.Resources.cfLabelCFirmwareVer + " " + _deviceDesc.deviceVersion.ToString() + "\n";

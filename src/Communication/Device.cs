@@ -32,7 +32,7 @@ namespace IxvaNor.Communication
         /// Every preset file written by savePresets starts with these bytes, and loadPresets
         /// rejects any file whose first bytes differ.
         /// </summary>
-        public static readonly byte[] FILE_HEADER = {(byte)0x44, (byte)0x56, (byte)0x4B, (byte)0x65, (byte)0x79, (byte)0x48, (byte)0x44, (byte)0x33, (byte)0x30, (byte)0x30};
+        public static readonly byte[] FILE_HEADER = {0x44, 0x56, 0x4B, 0x65, 0x79, 0x48, 0x44, 0x33, 0x30, 0x30};
         /// <summary>
         /// Written right after FILE_HEADER. loadPresets accepts only a file whose stored version
         /// equals this value exactly.
@@ -254,7 +254,7 @@ namespace IxvaNor.Communication
         /// setParameterR skip sending values that match it, so it must be updated after every
         /// successful send.
         /// </summary>
-        float[] m_currentParams = new float[80];
+        float[] m_currentParams = new float[KeyParameter.KEY_PARAM_COUNT];
         volatile bool m_stopThread;
         Thread m_workerThread;
         KeyCommCore.DeviceFactoryHandler m_devFactoryHandler;
@@ -298,7 +298,7 @@ namespace IxvaNor.Communication
             // bytes are zeroed.
             for (int i = 0; i < nameBytes.Length; i++)
                 kccDeviceInfo.name[i] = nameBytes[i];
-            for (int i = nameBytes.Length; i < 64; i++)
+            for (int i = nameBytes.Length; i < KeyCommCore.DeviceInfo.NameMaxSize; i++)
                 kccDeviceInfo.name[i] = 0;
 
             kccDeviceInfo.port = m_description.port;
@@ -508,7 +508,7 @@ namespace IxvaNor.Communication
         public float getParameter(int _id)
         {
             //get these parameters directly from device. (read-only params)
-            if (_id >= 36 && _id <= 44)
+            if (_id >= KeyParameter.KEY_R_COLOR_BL_ID && _id <= KeyParameter.KEY_B_COLOR_WH_ID)
             {
                 List<KeyParameter> kParam = new List<KeyParameter>();
                 kParam.Add(new KeyParameter(_id));
@@ -720,13 +720,10 @@ namespace IxvaNor.Communication
                 string path = sfd.FileName;
                 FileStream fs = File.OpenWrite(path);
                 fs.Write(FILE_HEADER, 0, FILE_HEADER.Length);
-                Int32 ver = FileVersion;
-                fs.Write(BitConverter.GetBytes(ver), 0, 4);
-                Int32 paramsCount = m_currentParams.Length;
-                fs.Write(BitConverter.GetBytes(paramsCount), 0, 4);
-                foreach (float p in m_currentParams)
+                fs.Write(BitConverter.GetBytes(FileVersion), 0, 4);
+                fs.Write(BitConverter.GetBytes(m_currentParams.Length), 0, 4);
+                foreach (float param in m_currentParams)
                 {
-                    float param = p;
                     fs.Write(BitConverter.GetBytes(param), 0, 4);
                 }
 

@@ -23,7 +23,7 @@ namespace IxvaNor.Communication
         public void initialize(CommunicationChannel _commCh)
         {
             KeyCommCore.KCCErrorCodes kccErr = KeyCommCore.ldeviceFactoryCreate(_commCh.m_communicationChannelHandle, ref m_devFactoryHandler, FactoryTimeOut);
-            if (kccErr != 0)
+            if (kccErr != KeyCommCore.KCCErrorCodes.KCC_OK)
             {
                 throw new CommException(Properties.Resources.errorInternal + ((Int32)kccErr));
             }
@@ -33,7 +33,7 @@ namespace IxvaNor.Communication
         public void destroy()
         {
             KeyCommCore.KCCErrorCodes kccErr = KeyCommCore.ldeviceFactoryClose(ref m_devFactoryHandler);
-            if (kccErr != 0)
+            if (kccErr != KeyCommCore.KCCErrorCodes.KCC_OK)
             {
                 throw new CommException(Properties.Resources.errorInternal + ((Int32)kccErr));
             }
@@ -70,31 +70,30 @@ namespace IxvaNor.Communication
         public unsafe List<Device.Description> findDevices()
         {
             KeyCommCore.KCCErrorCodes kccErr = KeyCommCore.ldeviceFactorySendDiscoveryPacket(ref m_devFactoryHandler);
-            if (kccErr != 0)
+            if (kccErr != KeyCommCore.KCCErrorCodes.KCC_OK)
             {
                 throw new CommException(Properties.Resources.errorInternal + ((Int32)kccErr));
             }
             KeyCommCore.DeviceInfo[] devInfoArr = new KeyCommCore.DeviceInfo[MaxDeviceCount];
-            UInt32 index = 0;
             List<Device.Description> result = new List<Device.Description>();
-            // index is in/out: passed in as the array capacity, the native call writes back how
-            // many entries it filled.
-            index = (UInt32)MaxDeviceCount;
-            kccErr = KeyCommCore.ldeviceFactoryFindDevices(ref m_devFactoryHandler, devInfoArr, ref index);
+            // deviceCount is in/out: passed in as the array capacity, the native call writes back
+            // how many entries it filled.
+            UInt32 deviceCount = (UInt32)MaxDeviceCount;
+            kccErr = KeyCommCore.ldeviceFactoryFindDevices(ref m_devFactoryHandler, devInfoArr, ref deviceCount);
             // A failed search is not thrown like the other native errors; it yields an empty list
             // instead.
-            if (kccErr != 0)
+            if (kccErr != KeyCommCore.KCCErrorCodes.KCC_OK)
             {
-                index = 0;
+                deviceCount = 0;
             }
-            if (index > 0)
+            if (deviceCount > 0)
             {
-                for (UInt32 devCounter = 0; devCounter < index; devCounter++)
+                for (UInt32 devCounter = 0; devCounter < deviceCount; devCounter++)
                 {
                     Device.Description desc = new Device.Description();
-                    Byte[] ipArr = new Byte[4];
-                    Byte[] macArr = new Byte[6];
-                    Byte[] nameArr = new Byte[64];
+                    Byte[] ipArr = new Byte[KeyCommCore.DeviceInfo.AddressSize];
+                    Byte[] macArr = new Byte[KeyCommCore.DeviceInfo.macAddressSize];
+                    Byte[] nameArr = new Byte[KeyCommCore.DeviceInfo.NameMaxSize];
                     // The entry's fixed-size byte buffers can only be read through pointers, so
                     // each source and its managed target are pinned while the bytes are copied.
                     fixed (Byte* ipP = devInfoArr[devCounter].address)
@@ -120,7 +119,7 @@ namespace IxvaNor.Communication
                     UTF8Encoding encoding = new UTF8Encoding();
                     // The name buffer is a fixed 64 bytes padded with nulls; decoding keeps the
                     // padding, so trailing '\0' characters are trimmed off.
-                    desc.name = encoding.GetString(nameArr).Trim(new char[] { '\0' }); ;
+                    desc.name = encoding.GetString(nameArr).Trim(new char[] { '\0' });
                     result.Add(desc);
                 }
             }
