@@ -56,7 +56,7 @@ namespace IxvaNor
             {
                 // Any nonzero value of parameter 60 counts as on. The other two values are then
                 // matched against the presets.
-                bool denoise = (_dev.getParameter(60) != 0.0f);
+                bool denoise = (_dev.getParameter(KeyParameter.KEY_DENOISE_ENABLE_ID) != 0.0f);
 
                 if (!denoise)
                 {
@@ -64,22 +64,22 @@ namespace IxvaNor
                 }
                 else
                 {
-                    float noiseCore = _dev.getParameter(61);
-                    float noiseElse = _dev.getParameter(62);
+                    float lowThreshold = _dev.getParameter(KeyParameter.KEY_DENOISE_LOW_THRESHOLD_ID);
+                    float highThreshold = _dev.getParameter(KeyParameter.KEY_DENOISE_HIGH_THRESHOLD_ID);
 
-                    // Sums the absolute differences to each preset row. For example, core 20 and
-                    // else 40 give Off 60, Standard 25 and High 10, so High is chosen.
-                    float dCur = Math.Abs(m_denoiseValues[0, 0] - noiseCore) + Math.Abs(m_denoiseValues[0, 1] - noiseElse);
-                    float dStd = Math.Abs(m_denoiseValues[1, 0] - noiseCore) + Math.Abs(Math.Abs(m_denoiseValues[1, 1] - noiseElse));
-                    float dHigh = Math.Abs(m_denoiseValues[2, 0] - noiseCore) + Math.Abs(Math.Abs(m_denoiseValues[2, 1] - noiseElse));
+                    // Sums the absolute differences to each preset row. For example, low 20 and
+                    // high 40 give Off 60, Standard 25 and High 10, so High is chosen.
+                    float dOff = Math.Abs(m_denoiseValues[0, 0] - lowThreshold) + Math.Abs(m_denoiseValues[0, 1] - highThreshold);
+                    float dStd = Math.Abs(m_denoiseValues[1, 0] - lowThreshold) + Math.Abs(m_denoiseValues[1, 1] - highThreshold);
+                    float dHigh = Math.Abs(m_denoiseValues[2, 0] - lowThreshold) + Math.Abs(m_denoiseValues[2, 1] - highThreshold);
 
                     // The comparisons are strict, so any tie, including Standard equal to High,
                     // falls through to Off.
-                    if (dHigh < dCur && dHigh < dStd)
+                    if (dHigh < dOff && dHigh < dStd)
                     {
                         m_denoise = Denoise.High;
                     }
-                    else if (dStd < dCur && dStd < dHigh)
+                    else if (dStd < dOff && dStd < dHigh)
                     {
                         m_denoise = Denoise.Standard;
                     }
@@ -118,9 +118,9 @@ namespace IxvaNor
         {
             if (_dev != null)
             {
-                _dev.setParameter(61, m_denoiseValues[(int)m_denoise, 0]);
-                _dev.setParameter(62, m_denoiseValues[(int)m_denoise, 1]);
-                _dev.setParameter(60, m_denoiseValues[(int)m_denoise, 2]);
+                _dev.setParameter(KeyParameter.KEY_DENOISE_LOW_THRESHOLD_ID, m_denoiseValues[(int)m_denoise, 0]);
+                _dev.setParameter(KeyParameter.KEY_DENOISE_HIGH_THRESHOLD_ID, m_denoiseValues[(int)m_denoise, 1]);
+                _dev.setParameter(KeyParameter.KEY_DENOISE_ENABLE_ID, m_denoiseValues[(int)m_denoise, 2]);
             }
         }
 

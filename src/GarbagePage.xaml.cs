@@ -54,10 +54,10 @@ namespace IxvaNor
                 // untouched.
                 if ((_type & Device.ParamsChangedType.Params) == 0) return;
                 
-                m_left = m_base.Device.getParameter(64);
-                m_right = m_base.Device.getParameter(65);
-                m_top = m_base.Device.getParameter(66);
-                m_bottom = m_base.Device.getParameter(67);
+                m_left = m_base.Device.getParameter(KeyParameter.KEY_GARBAGE_LEFT_ID);
+                m_right = m_base.Device.getParameter(KeyParameter.KEY_GARBAGE_RIGHT_ID);
+                m_top = m_base.Device.getParameter(KeyParameter.KEY_GARBAGE_TOP_ID);
+                m_bottom = m_base.Device.getParameter(KeyParameter.KEY_GARBAGE_BOTTOM_ID);
                 
                 // Setting Value does not raise Changed, so values read back are not written to the
                 // device again.
@@ -91,7 +91,7 @@ namespace IxvaNor
             }
 
             // Written after clamping, so this handler never sends left greater than right.
-            m_base.setParameter(64, m_left);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_LEFT_ID, m_left);
         }
 
         void sliderRight_Changed(object sender, RoutedEventArgs e)
@@ -112,7 +112,7 @@ namespace IxvaNor
                 sliderRight.setAutoToolTipFormat("{0}");
             }
 
-            m_base.setParameter(65, m_right);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_RIGHT_ID, m_right);
         }
 
         void sliderTop_Changed(object sender, RoutedEventArgs e)
@@ -133,7 +133,7 @@ namespace IxvaNor
                 sliderTop.setAutoToolTipFormat("{0}");
             }
 
-            m_base.setParameter(66, m_top);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_TOP_ID, m_top);
         }
 
         void sliderbottom_Changed(object sender, RoutedEventArgs e)
@@ -154,7 +154,7 @@ namespace IxvaNor
                 sliderBottom.setAutoToolTipFormat("{0}");
             }
 
-            m_base.setParameter(67, m_bottom);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_BOTTOM_ID, m_bottom);
         }
 
         /// <summary>
@@ -173,10 +173,10 @@ namespace IxvaNor
             sliderTop.Value = m_top;
             sliderBottom.Value = m_bottom;
 
-            m_base.setParameter(64, m_left);
-            m_base.setParameter(65, m_right);
-            m_base.setParameter(66, m_top);
-            m_base.setParameter(67, m_bottom);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_LEFT_ID, m_left);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_RIGHT_ID, m_right);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_TOP_ID, m_top);
+            m_base.setParameter(KeyParameter.KEY_GARBAGE_BOTTOM_ID, m_bottom);
         }
     }
 }

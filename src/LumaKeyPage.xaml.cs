@@ -55,7 +55,7 @@ namespace IxvaNor
         {
             // Black is sent as 1 and white as 0, matching how updateColorFromDev reads parameter
             // 68.
-            m_base.setParameter(68, m_blackCol ? 1f : 0f);
+            m_base.setParameter(KeyParameter.KEY_LUMA_BLACK_COLOR_ID, m_blackCol ? 1f : 0f);
         }
 
 
@@ -64,7 +64,7 @@ namespace IxvaNor
             if (null != m_base.Device)
             {
                 // Any non-zero value reads as black, so only an exact 0 gives white.
-                m_blackCol = (0.0f == m_base.Device.getParameter(68)) ? false : true;
+                m_blackCol = (0.0f == m_base.Device.getParameter(KeyParameter.KEY_LUMA_BLACK_COLOR_ID)) ? false : true;
             }
         }
 
@@ -88,8 +88,8 @@ namespace IxvaNor
                 // holds.
                 updateColorCtrl();
 
-                sliderCutoff.Value = m_base.Device.getParameter(69);
-                sliderSoftness.Value = m_base.Device.getParameter(70);
+                sliderCutoff.Value = m_base.Device.getParameter(KeyParameter.KEY_LUMA_CUTOFF_ID);
+                sliderSoftness.Value = m_base.Device.getParameter(KeyParameter.KEY_LUMA_SOFTNESS_ID);
             }
         }
 
@@ -106,12 +106,12 @@ namespace IxvaNor
 
         private void sliderCutoff_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(69, sliderCutoff.Value);
+            m_base.setParameter(KeyParameter.KEY_LUMA_CUTOFF_ID, sliderCutoff.Value);
         }
 
         private void sliderSoftness_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(70, sliderSoftness.Value);
+            m_base.setParameter(KeyParameter.KEY_LUMA_SOFTNESS_ID, sliderSoftness.Value);
         }
 
 

@@ -68,16 +68,16 @@ namespace IxvaNor
                 if (0 != ( _type & Device.ParamsChangedType.Params))
                 {
                     // Any non-zero value for parameter 49 counts as enabled.
-                    checkPostEnabled.IsChecked = (device.getParameter(49) != 0f);
+                    checkPostEnabled.IsChecked = (device.getParameter(KeyParameter.KEY_POST_ENABLE_ID) != 0f);
 
                     // Setting IsChecked from code does not raise Click, so the dependent controls
                     // are re-enabled here explicitly.
                     enablePostControls();
 
-                    sliderBrightness.Value = device.getParameter(53);
-                    sliderContrast.Value = device.getParameter(54);
-                    sliderSaturation.Value = device.getParameter(55);
-                    sliderIntensity.Value = device.getParameter(56);
+                    sliderBrightness.Value = device.getParameter(KeyParameter.KEY_POST_BRIGHTNESS_ID);
+                    sliderContrast.Value = device.getParameter(KeyParameter.KEY_POST_CONTRAST_ID);
+                    sliderSaturation.Value = device.getParameter(KeyParameter.KEY_POST_SATURATION_ID);
+                    sliderIntensity.Value = device.getParameter(KeyParameter.KEY_POST_AMBIENT_INTENSITY_ID);
 
                     updateAmbientColorFromDev();
                 }
@@ -88,9 +88,9 @@ namespace IxvaNor
         private void updateAmbientColorFromCtrl()
         {
             // Channels are sent as 0 to 1, e.g. 255 becomes 1.0 and 128 about 0.502.
-            m_base.setParameter(50, (float)m_selColor.R / 255f);
-            m_base.setParameter(51, (float)m_selColor.G / 255f);
-            m_base.setParameter(52, (float)m_selColor.B / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_R_ID, m_selColor.R / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_G_ID, m_selColor.G / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_B_ID, m_selColor.B / 255f);
 
             buttonAmbientColor.Background = new SolidColorBrush(m_selColor);
         }
@@ -100,9 +100,9 @@ namespace IxvaNor
         {
             if (null != m_base.Device)
             {
-                float r = m_base.Device.getParameter(50);
-                float g = m_base.Device.getParameter(51);
-                float b = m_base.Device.getParameter(52);
+                float r = m_base.Device.getParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_R_ID);
+                float g = m_base.Device.getParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_G_ID);
+                float b = m_base.Device.getParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_B_ID);
                 // The cast truncates, e.g. 0.5 * 255 = 127.5 becomes 127.
                 m_selColor = Color.FromRgb((byte)(r * 255f), (byte)(g * 255f), (byte)(b * 255f));
 
@@ -116,7 +116,7 @@ namespace IxvaNor
         {
             bool enabled = checkPostEnabled.IsChecked == true;
 
-            m_base.setParameter(49, enabled ? 1f : 0f);
+            m_base.setParameter(KeyParameter.KEY_POST_ENABLE_ID, enabled ? 1f : 0f);
 
             enablePostControls();
         }
@@ -124,22 +124,22 @@ namespace IxvaNor
 
         private void sliderBrightness_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(53, sliderBrightness.Value);
+            m_base.setParameter(KeyParameter.KEY_POST_BRIGHTNESS_ID, sliderBrightness.Value);
         }
 
         private void sliderContrast_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(54, sliderContrast.Value);
+            m_base.setParameter(KeyParameter.KEY_POST_CONTRAST_ID, sliderContrast.Value);
         }
 
         private void sliderSaturation_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(55, sliderSaturation.Value);
+            m_base.setParameter(KeyParameter.KEY_POST_SATURATION_ID, sliderSaturation.Value);
         }
 
         private void sliderIntensity_Changed(object sender, RoutedEventArgs e)
         {
-            m_base.setParameter(56, sliderIntensity.Value);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_INTENSITY_ID, sliderIntensity.Value);
         }
 
         /// <summary>
@@ -174,9 +174,9 @@ namespace IxvaNor
         private void colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<System.Windows.Media.Color> e)
         {
             var col = e.NewValue;
-            m_base.setParameter(50, (float)col.R / 255f);
-            m_base.setParameter(51, (float)col.G / 255f);
-            m_base.setParameter(52, (float)col.B / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_R_ID, col.R / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_G_ID, col.G / 255f);
+            m_base.setParameter(KeyParameter.KEY_POST_AMBIENT_COLOR_B_ID, col.B / 255f);
         }
 
     }

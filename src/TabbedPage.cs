@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Navigation;
+using IxvaNor.Communication;
 
 namespace IxvaNor
 {
@@ -135,11 +136,11 @@ namespace IxvaNor
 				// The mode radios mirror device parameter 46: 1 checks Chroma, 2 checks Luma, and
 				// any other value checks Disabled. showProperPage writes the same three values
 				// back, so the two mappings must stay in step.
-				if (m_base.Device.getParameter( 46 ) == 1f)
+				if (m_base.Device.getParameter( KeyParameter.KEY_KEYING_MODE_ID ) == KeyParameter.KEY_KEYING_MODE_CHROMA)
 				{
 					radioModeChroma.IsChecked = true;
 				}
-				else if (m_base.Device.getParameter( 46 ) == 2f)
+				else if (m_base.Device.getParameter( KeyParameter.KEY_KEYING_MODE_ID ) == KeyParameter.KEY_KEYING_MODE_LUMA)
 				{
 					radioModeLuma.IsChecked = true;
 				}
@@ -207,17 +208,17 @@ namespace IxvaNor
 					switch( m_currentMode )
 					{
 						case KeyMode.Chroma:
-							m_base.setParameter( 46, 1f );
+							m_base.setParameter( KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_CHROMA );
 							framePage.Navigate( new ChromaKeyPage() );
 							break;
 
 						case KeyMode.Luma:
-							m_base.setParameter( 46, 2f );
+							m_base.setParameter( KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_LUMA );
 							framePage.Navigate( new LumaKeyPage() );
 							break;
 
 						case KeyMode.Disable:
-							m_base.setParameter( 46, 0f );
+							m_base.setParameter( KeyParameter.KEY_KEYING_MODE_ID, KeyParameter.KEY_KEYING_MODE_DISABLED );
 							framePage.Navigate( new DisabledKeyPage() );
 							break;
 					}
