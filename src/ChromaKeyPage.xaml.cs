@@ -82,9 +82,9 @@ namespace IxvaNor
             float bkg_b = m_base.Device.getParameter(KeyParameter.KEY_B_COLOR_BL_ID);
             // Device colour components are scaled to bytes and truncated. For example, 0.5 becomes
             // 127.5, which is cast to 127.
-            System.Windows.Media.Color rgbi_c = System.Windows.Media.Color.FromRgb(
+            System.Windows.Media.Color bkgColor = System.Windows.Media.Color.FromRgb(
                 (byte)(bkg_r * 255.0f), (byte)(bkg_g * 255.0f), (byte)(bkg_b * 255.0f));
-            buttonBkgColor.Background = new System.Windows.Media.SolidColorBrush(rgbi_c);
+            buttonBkgColor.Background = new System.Windows.Media.SolidColorBrush(bkgColor);
         }
 
         private void updateBkgColorFromCtrl()

@@ -8,11 +8,11 @@ namespace IxvaNor
 {
     public partial class LumaKeyPage : Page
     {
+        private BaseDevicePage m_base = new BaseDevicePage();
+        DenoiseSetter m_denoise = new DenoiseSetter();
         /// <summary>
         /// The key colour is only ever black or white; true means black.
         /// </summary>
-        private BaseDevicePage m_base = new BaseDevicePage();
-        DenoiseSetter m_denoise = new DenoiseSetter();
         private bool m_blackCol = true;
 
         public LumaKeyPage()

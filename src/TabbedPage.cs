@@ -30,10 +30,9 @@ namespace IxvaNor
         {
             if (!string.IsNullOrEmpty(AutoToolTipFormat))
             {
-				string x = AutoToolTipFormat;
 				// The slider has already written the raw value into the tooltip by this point. The
 				// format wraps it, so a format such as "{0} %" shows a value of 12 as "12 %".
-				AutoToolTip.Content = string.Format(x, AutoToolTip.Content);
+				AutoToolTip.Content = string.Format(AutoToolTipFormat, AutoToolTip.Content);
             }
         }
         private ToolTip AutoToolTip
@@ -331,7 +330,7 @@ namespace IxvaNor
 		private void checkMatte_Click(object sender, RoutedEventArgs e)
 		{
 			// IsChecked is a nullable bool, so a null state counts as unchecked.
-			bool isMatte = checkMatte.IsChecked == true ? true : false;
+			bool isMatte = checkMatte.IsChecked == true;
 			if( m_base.Device != null )
 			{
 				m_base.Device.setAlphaMatte( isMatte );

@@ -108,14 +108,14 @@ namespace IxvaNor.Config
                 {
                     // IPAddress(long) takes the first octet from the lowest byte, so 0x0100A8C0
                     // displays as 192.168.0.1.
-                    IPAddress _ip = new IPAddress(ipcfg.ipAddr);
+                    IPAddress ip = new IPAddress(ipcfg.ipAddr);
                     
                     labelDHCP.Content = Properties.Resources.disabled;
-                    labelIP.Content = _ip;
-                    _ip = new IPAddress(ipcfg.ipMask);
-                    labelIPMask.Content = _ip;
-                    _ip = new IPAddress(ipcfg.ipGateway);
-                    labelGateway.Content = _ip;
+                    labelIP.Content = ip;
+                    ip = new IPAddress(ipcfg.ipMask);
+                    labelIPMask.Content = ip;
+                    ip = new IPAddress(ipcfg.ipGateway);
+                    labelGateway.Content = ip;
                 }
 
                 MatteDisplay outMatte = d.getOutputMatteConfig();

@@ -37,8 +37,6 @@ namespace IxvaNor.Config
         {
             InitializeComponent();
 
-            App a = (App)Application.Current;
-
             // Starts canceled so that closing by the title bar reports Canceled; only
             // selectAndClose clears it.
             m_canceled = true;

@@ -40,7 +40,7 @@ namespace IxvaNor.Config
             this.radioStaticIP.IsEnabled = _enable;
             this.labelSIP.IsEnabled = _enable;
             this.ipAddress.IsEnabled = _enable;
-            this.labelSIPMask.IsEnabled = _enable; ;
+            this.labelSIPMask.IsEnabled = _enable;
             this.ipMask.IsEnabled = _enable;
             this.labelSIPGeteway.IsEnabled = _enable;
             this.ipGateway.IsEnabled = _enable;

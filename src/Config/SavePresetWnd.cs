@@ -22,8 +22,7 @@ namespace IxvaNor.Config
         public SavePresetWnd()
         {
             InitializeComponent();
-            // Its length must be at least MaxPresets, or the loops over the slots go past the end.
-            radioBtns = new RadioButton[4];
+            radioBtns = new RadioButton[MaxPresets];
             radioBtns[0] = this.radioSlot1;
             radioBtns[1] = this.radioSlot2;
             radioBtns[2] = this.radioSlot3;
@@ -96,7 +95,7 @@ namespace IxvaNor.Config
                 // Checking an unchecked button raises its Checked handler, which calls back into
                 // this method once. On that call the button is already checked, so no further
                 // event is raised.
-                radioBtns[i].IsChecked = ((m_selSlot == i) ? true : false);
+                radioBtns[i].IsChecked = (m_selSlot == i);
             }
 
             // Set name in textbox

@@ -95,6 +95,7 @@ namespace IxvaNor.Wizard
                 m_base.Device.setAlphaMatte(_matte);
             }
         }
+
+        #endregion
     }
-    #endregion
 }
