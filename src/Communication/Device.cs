@@ -672,7 +672,7 @@ namespace IxvaNor.Communication
             }
             catch
             {
-                throw new CommException(Resources.errorInternal + 26);
+                throw new CommException(Resources.errorInternal + (int)KeyCommCore.KCCErrorCodes.KCC_APP_CANNOT_READ_FPGA_FILE);
             }
 
             //We need to reverse the bit order (bit0 will be bit7, bit1 will be bit6 and etc.)
@@ -700,7 +700,7 @@ namespace IxvaNor.Communication
             // The config call can succeed while the device still reports a bad status, so the
             // status is checked separately.
             if (!checkStatus())
-                throw new CommException(Resources.errorInternal + 27);
+                throw new CommException(Resources.errorInternal + (int)KeyCommCore.KCCErrorCodes.KCC_APP_CANNOT_GET_CONFIRM_AFTER_FPGA);
 
         }
 
